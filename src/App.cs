@@ -182,7 +182,7 @@ public class App : MonoBehaviour {
 		SavePrefs();
 	}
 
-	public void SaveEnd(Ends.EndType endType, bool value) {
+	public void SaveEnd(Ends.EndType endType, bool value = true) {
 		if (App.endStatuses[endType]) return;
 		
 		var end = ends.Get(endType);

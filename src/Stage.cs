@@ -47,10 +47,10 @@ public class Stage : MonoBehaviour
         }
     }
 
-    protected IEnumerator Msg(string msg, Sprite kao = null, NewNovelScreenMgr.FaceType faceType = NewNovelScreenMgr.FaceType.Right, bool closeMsgPanel = true)
+    protected IEnumerator Msg(string msg, Sprite kao = null, NewNovelScreenMgr.FaceType faceType = NewNovelScreenMgr.FaceType.Right, bool autoProceed = true)
     {
         NewNovelScreenMgr.instance.gameObject.SetActive(true);
-        yield return NewNovelScreenMgr.instance.Msg(msg, kao, faceType, closeMsgPanel);
+        yield return NewNovelScreenMgr.instance.Msg(msg, kao, faceType, autoProceed);
     }
 
     /// <summary>

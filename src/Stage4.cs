@@ -263,7 +263,7 @@ public class Stage4 : Stage
 			seq.Append(GetComponent<RectTransform>().DOShakePosition(1f, 30f, 10));
 			yield return Seq(seq);
 			yield return Msg("やっぱりこの盾じゃ無理だったか･･･", yuushaKao, NewNovelScreenMgr.FaceType.Left, autoProceed: true);
-			yield return stageScreenMgr.GoToEnd(Ends.EndType.SWORD_TATE, autoProceed: true);
+			yield return stageScreenMgr.GoToEnd(Ends.EndType.SWORD_TATE);
 		}
 		else if (selectedOptionIndex == 1)
 		{
@@ -296,7 +296,7 @@ public class Stage4 : Stage
 				slash.gameObject.SetActive(false);
 				yield return new WaitForSeconds(0.5f);
 				yield return Msg("こんな剣の攻撃がきくものか！！まるで切れ味がないではないか！！", koyakkuKao, NewNovelScreenMgr.FaceType.Right, autoProceed: true);
-				yield return stageScreenMgr.GoToEnd(Ends.EndType.HELM_KEN, autoProceed: true);
+				yield return stageScreenMgr.GoToEnd(Ends.EndType.HELM_KEN);
 			}
 			else if (selectedOptionIndex == 1)
 			{
