@@ -1,6 +1,7 @@
 // Stand-in for the Unity player on the phone: it runs the scene on game time and takes the
 // player's input as text commands from standard input, one a line, until the input ends:
-//   look            prints what the screen shows, indented by depth, and the music playing
+//   look            prints what the screen shows, indented by depth, the music playing and the
+//                   last sound played
 //   tap NAME        taps a button (NAME may be a path such as Stage1/Slime, and NAME#2 picks the
 //                   second of several objects with that name)
 //   drag FROM TO    drags FROM and drops it on TO
@@ -166,8 +167,8 @@ namespace UnityEngine
                 for (var t = go.transform.parent; t != null; t = t.parent) depth++;
                 Console.WriteLine(new string(' ', depth * 2) + Label(order, go) + (shown.Length > 0 ? " " + shown : ""));
             }
-            foreach (var source in order.SelectMany(g => g.components.OfType<AudioSource>()).Where(s => s.isPlaying && s.clip != null))
-                Console.WriteLine($"music: {source.clip.name} at volume {source.volume.ToString("0.##", CultureInfo.InvariantCulture)}");
+            foreach (var source in order.SelectMany(g => g.components.OfType<AudioSource>()).Where(s => s.clip != null))
+                Console.WriteLine($"{(source.isPlaying ? "music" : "sound")}: {source.clip.name} at volume {source.volume.ToString("0.##", CultureInfo.InvariantCulture)}");
         }
 
         // ---- Input ----
