@@ -107,25 +107,21 @@ public static class MainScene
         app.skipMsg = Setting("SKIP_MSG");
         app.sources = new[] { Go(app.transform, "BGM").AddComponent<AudioSource>(), Go(app.transform, "SE").AddComponent<AudioSource>() };
 
-        var root = Go(null, "TitleScreenMgr", false);
-        ((RectTransform)root.transform).sizeDelta = new Vector2(W, H);
-        var title = Add<TitleScreenMgr>(root);
-        app.titleScreenMgr = title;
-        var stage = BuildStageScreen(app, title);
-        BuildTitle(app, title);
-        app.newNovelScreenMgr = BuildNovelScreen(stage);
+        var canvas = Go(null, "Canvas");
+        ((RectTransform)canvas.transform).sizeDelta = new Vector2(W, H);
+        var stage = BuildStageScreen(app, canvas.transform);
+        app.titleScreenMgr = BuildTitle(app, canvas.transform, stage);
+        app.newNovelScreenMgr = BuildNovelScreen(stage, canvas.transform);
         app.loading = Full(null, "Loading", 1, false).gameObject;
-        BuildPrefabs(title, stage);
+        BuildPrefabs(app.titleScreenMgr, stage);
         BuildStages(app, stage);
     }
 
-    static StageScreenMgr BuildStageScreen(App app, TitleScreenMgr title)
+    static StageScreenMgr BuildStageScreen(App app, Transform canvas)
     {
-        var screen = Full(title.transform, "StageScreen", 0);
+        var screen = Full(canvas, "StageScreen", 0);
         var s = Add<StageScreenMgr>(screen.gameObject);
-        title.stageScreen = s.stageScreen = screen.rectTransform;
-        title.stageScreenMgr = s;
-        s.titleScreenMgr = title;
+        s.stageScreen = screen.rectTransform;
         var t = screen.transform;
         s.stageRoot = (RectTransform)Go(t, "StageRoot").transform;
         s.hideInNovel = Go(t, "HideInNovel");
@@ -182,10 +178,17 @@ public static class MainScene
         return s;
     }
 
-    static void BuildTitle(App app, TitleScreenMgr title)
+    // TitleScreenMgr sits on the title screen, which starts inactive.
+    static TitleScreenMgr BuildTitle(App app, Transform t, StageScreenMgr stage)
     {
-        var t = title.transform;
-        title.selectStageScreen = Full(t, "SelectStageScreen").rectTransform;
+        var selectStageScreen = Full(t, "SelectStageScreen").rectTransform;
+        var titleScreen = Full(t, "TitleScreen", 1, false).rectTransform;
+        var title = Add<TitleScreenMgr>(titleScreen.gameObject);
+        title.titleScreen = titleScreen;
+        title.selectStageScreen = selectStageScreen;
+        title.stageScreen = stage.stageScreen;
+        title.stageScreenMgr = stage;
+        stage.titleScreenMgr = title;
         title.selectStageScreen.gameObject.AddComponent<CanvasGroup>();
         title.stageSelectHeader = (RectTransform)Go(title.selectStageScreen, "StageSelectHeader").transform;
         Btn(title.stageSelectHeader, "TopBtn", title.OnClickTopBtn);
@@ -193,7 +196,6 @@ public static class MainScene
         for (int i = 1; i <= 12; i++) Btn(title.stageBtnGroup, "StageBtn" + i).gameObject.AddComponent<CanvasGroup>();
         title.showStageNumberLabel = (RectTransform)Txt(title.selectStageScreen, "ShowStageNumberLabel").transform;
 
-        title.titleScreen = Full(t, "TitleScreen").rectTransform;
         title.titleScreen.gameObject.AddComponent<CanvasGroup>();
         var ts = title.titleScreen;
         title.miKuria = Img(ts, "MiKuria").gameObject;
@@ -212,11 +214,12 @@ public static class MainScene
         title.endsRoot = (RectTransform)Go(title.endsScreen.transform, "EndsRoot").transform;
         Btn(title.endsScreen.transform, "CloseEndsBtn", title.OnClickCloseEndsBtn);
         title.alphaFilter = Full(t, "AlphaFilter", 0, false).gameObject;
+        return title;
     }
 
-    static NewNovelScreenMgr BuildNovelScreen(StageScreenMgr stage)
+    static NewNovelScreenMgr BuildNovelScreen(StageScreenMgr stage, Transform canvas)
     {
-        var screen = Go(stage.titleScreenMgr.transform, "NewNovelScreen");
+        var screen = Go(canvas, "NewNovelScreen");
         ((RectTransform)screen.transform).sizeDelta = new Vector2(W, H);
         screen.AddComponent<CanvasGroup>();
         var n = Add<NewNovelScreenMgr>(screen);

@@ -167,8 +167,12 @@ namespace UnityEngine
                 for (var t = go.transform.parent; t != null; t = t.parent) depth++;
                 Console.WriteLine(new string(' ', depth * 2) + Label(order, go) + (shown.Length > 0 ? " " + shown : ""));
             }
-            foreach (var source in order.SelectMany(g => g.components.OfType<AudioSource>()).Where(s => s.clip != null))
-                Console.WriteLine($"{(source.isPlaying ? "music" : "sound")}: {source.clip.name} at volume {source.volume.ToString("0.##", CultureInfo.InvariantCulture)}");
+            foreach (var source in order.SelectMany(g => g.components.OfType<AudioSource>()))
+            {
+                var volume = source.volume.ToString("0.##", CultureInfo.InvariantCulture);
+                if (source.isPlaying && source.clip != null) Console.WriteLine($"music: {source.clip.name} at volume {volume}");
+                if (source.lastShot != null) Console.WriteLine($"sound: {source.lastShot.name} at volume {volume}");
+            }
         }
 
         // ---- Input ----

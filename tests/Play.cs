@@ -36,9 +36,10 @@ class Play
         return Enumerable.Repeat("tap " + name, count).ToArray();
     }
 
+    // The commands given one by one or in arrays, in order.
     public static string[] Lines(params object[] parts)
     {
-        return parts.SelectMany(p => p as string[] ?? new[] { (string)p }).ToArray();
+        return parts.SelectMany(p => p is string line ? new[] { line } : Lines(((System.Collections.IEnumerable)p).Cast<object>().ToArray())).ToArray();
     }
 
     // Saves these values as an earlier start would have.

@@ -294,9 +294,10 @@ namespace UnityEngine
 
         // ---- Frames ----
 
+        // A wait on a condition or on another coroutine is not timed by itself.
         static bool Timed(Coroutine co)
         {
-            return !co.done && !(co.wait is CustomYieldInstruction);
+            return !co.done && !(co.wait is CustomYieldInstruction || co.wait is Coroutine);
         }
 
         // True while something runs on game time: a tween, a timed wait, an Invoke or a pending load.

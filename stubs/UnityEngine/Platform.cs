@@ -114,9 +114,10 @@ namespace UnityEngine
         public AudioClip clip { get; set; }
         public float volume { get; set; } = 1;
         public bool isPlaying { get; private set; }
+        internal AudioClip lastShot;
         public void Play() { isPlaying = true; }
         public void Stop() { isPlaying = false; }
-        public void PlayOneShot(AudioClip clip) { }
+        public void PlayOneShot(AudioClip clip) { lastShot = clip; }
     }
 
     public sealed class CanvasGroup : Component
