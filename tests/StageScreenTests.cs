@@ -112,13 +112,18 @@ public class StageScreenTests
     }
 
     [Fact]
-    public void StageClearSavesProgressAndLeadsToTheNextStage()
+    public void ReviewPanelShowsOnTheFirstClearOfStageSixOnly()
     {
-        play.Run(Stage(1, Pick("Coin#1"), Pick("Coin#1"), Pick("Coin#1"), Pick("Coin#1"),
-            "drag Item1 Marchant", "drag Item1 Marchant", "drag Item1 Marchant", "drag Item1 Marchant", "tap Sword", "look", "tap NextStageBtn", "look"));
-        Assert.Contains("StageClearStageNumberLabel \"1剣め\"", play.output);
-        Assert.Contains("StageClearSeiken [seikenSprites[0]]", play.output);
-        Assert.Equal(1, play.Prefs["ClearedStageNumber"]);
-        Assert.Contains("Girl [poisoneGirlSprite]", play.Screen);
+        play.Saved(("ClearedStageNumber", 5));
+        var clear = StageTests.Stage6Clear.Split(';');
+        play.Run(Play.Lines("tap StartBtn", "tap StageBtn6", clear, "look", "tap ReviewOk", "tap RetryBtn", clear, "look", "tap NextStageBtn", "look"));
+        var looks = play.output.Split("> look");
+        Assert.Contains("StageClearSeiken [seikenSprites[5]]", looks[1]);
+        Assert.Contains("ReviewOk [tap]", looks[1]);
+        Assert.Contains("open URL: https://app.example/android", looks[2]);
+        Assert.Contains("StageClearStageNumberLabel \"6剣め\"", looks[2]);
+        Assert.DoesNotContain("Review", looks[2]);
+        Assert.Equal(6, play.Prefs["ClearedStageNumber"]);
+        Assert.Contains("Odoriko", play.Screen);
     }
 }
