@@ -120,7 +120,7 @@ public class StageScreenTests
         var looks = play.output.Split("> look");
         Assert.Contains("StageClearSeiken [seikenSprites[5]]", looks[1]);
         Assert.Contains("ReviewOk [tap]", looks[1]);
-        Assert.Contains("open URL: https://app.example/android", looks[2]);
+        Assert.Contains("open URL: https://app.example/android", looks[1]);
         Assert.Contains("StageClearStageNumberLabel \"6剣め\"", looks[2]);
         Assert.DoesNotContain("Review", looks[2]);
         Assert.Equal(6, play.Prefs["ClearedStageNumber"]);
