@@ -48,6 +48,13 @@ class Play
         File.WriteAllText(Path.Combine(data, "PlayerPrefs.json"), JsonSerializer.Serialize(values.ToDictionary(v => v.key, v => v.value)));
     }
 
+    // The saved values of every ending seen but these.
+    public static (string, int)[] SeenAllBut(params Ends.EndType[] unseen)
+    {
+        var ends = new Ends();
+        return System.Enum.GetValues<Ends.EndType>().Except(unseen).Select(e => ("End-" + ends.Get(e).title, 1)).ToArray();
+    }
+
     public Dictionary<string, int> Prefs
     {
         get { return JsonSerializer.Deserialize<Dictionary<string, int>>(File.ReadAllText(Path.Combine(data, "PlayerPrefs.json"))); }

@@ -99,9 +99,7 @@ public class StageScreenTests
     [Fact]
     public void NewOpeningPanelShowsWhenOnlyTrueEndIsLeftAndOnlyOnce()
     {
-        var ends = new Ends();
-        play.Saved(System.Enum.GetValues<Ends.EndType>().Where(e => e != Ends.EndType.SLIME_TUYOI && e != Ends.EndType.TRUE)
-            .Select(e => ("End-" + ends.Get(e).title, 1)).ToArray());
+        play.Saved(Play.SeenAllBut(Ends.EndType.SLIME_TUYOI, Ends.EndType.TRUE));
         play.Run(Stage(1, "tap MaouSlime", "look", "tap NewOpPanel", "look", "tap RetryBtn", "tap MaouSlime", "look"));
         var looks = play.output.Split("> look");
         Assert.Contains("NewOpPanel [tap]", looks[1]);
