@@ -38,6 +38,14 @@ public static class MainScene
         return go;
     }
 
+    // An empty full-screen area.
+    static RectTransform Area(Transform parent, string name, bool active = true)
+    {
+        var area = (RectTransform)Go(parent, name, active).transform;
+        area.sizeDelta = new Vector2(W, H);
+        return area;
+    }
+
     static Image Img(Transform parent, string name, float alpha = 1, bool active = true)
     {
         var image = Go(parent, name, active).AddComponent<Image>();
@@ -53,9 +61,9 @@ public static class MainScene
         return image;
     }
 
-    static Button Btn(Transform parent, string name, UnityAction onClick = null, float alpha = 1)
+    static Button Btn(Transform parent, string name, UnityAction onClick = null)
     {
-        var button = Img(parent, name, alpha).gameObject.AddComponent<Button>();
+        var button = Img(parent, name).gameObject.AddComponent<Button>();
         if (onClick != null) button.onClick.AddListener(onClick);
         return button;
     }
@@ -107,11 +115,10 @@ public static class MainScene
         app.skipMsg = Setting("SKIP_MSG");
         app.sources = new[] { Go(app.transform, "BGM").AddComponent<AudioSource>(), Go(app.transform, "SE").AddComponent<AudioSource>() };
 
-        var canvas = Go(null, "Canvas");
-        ((RectTransform)canvas.transform).sizeDelta = new Vector2(W, H);
-        var stage = BuildStageScreen(app, canvas.transform);
-        app.titleScreenMgr = BuildTitle(app, canvas.transform, stage);
-        app.newNovelScreenMgr = BuildNovelScreen(stage, canvas.transform);
+        var canvas = Area(null, "Canvas");
+        var stage = BuildStageScreen(app, canvas);
+        app.titleScreenMgr = BuildTitle(app, canvas, stage);
+        app.newNovelScreenMgr = BuildNovelScreen(stage, canvas);
         app.loading = Full(null, "Loading", 1, false).gameObject;
         BuildPrefabs(app.titleScreenMgr, stage);
         BuildStages(app, stage);
@@ -119,10 +126,9 @@ public static class MainScene
 
     static StageScreenMgr BuildStageScreen(App app, Transform canvas)
     {
-        var screen = Full(canvas, "StageScreen", 0);
-        var s = Add<StageScreenMgr>(screen.gameObject);
-        s.stageScreen = screen.rectTransform;
-        var t = screen.transform;
+        var t = Area(canvas, "StageScreen");
+        var s = Add<StageScreenMgr>(t.gameObject);
+        s.stageScreen = t;
         s.stageRoot = (RectTransform)Go(t, "StageRoot").transform;
         s.hideInNovel = Go(t, "HideInNovel");
         var hud = s.hideInNovel.transform;
@@ -219,8 +225,7 @@ public static class MainScene
 
     static NewNovelScreenMgr BuildNovelScreen(StageScreenMgr stage, Transform canvas)
     {
-        var screen = Go(canvas, "NewNovelScreen");
-        ((RectTransform)screen.transform).sizeDelta = new Vector2(W, H);
+        var screen = Area(canvas, "NewNovelScreen").gameObject;
         screen.AddComponent<CanvasGroup>();
         var n = Add<NewNovelScreenMgr>(screen);
         n.stageScreenMgr = stage;
@@ -276,18 +281,14 @@ public static class MainScene
 
     static T Stage<T>(StageScreenMgr s, int number) where T : Stage
     {
-        var go = Go(s.stageRoot, "Stage" + number, false);
-        ((RectTransform)go.transform).sizeDelta = new Vector2(W, H);
-        var stage = Add<T>(go);
+        var stage = Add<T>(Area(s.stageRoot, "Stage" + number, false).gameObject);
         stage.stageScreenMgr = s;
         return stage;
     }
 
     static Transform View(Stage stage, int number)
     {
-        var view = (RectTransform)Go(stage.transform, "View" + number).transform;
-        view.sizeDelta = new Vector2(W, H);
-        return view;
+        return Area(stage.transform, "View" + number);
     }
 
     static void BuildStages(App app, StageScreenMgr s)

@@ -46,7 +46,7 @@ namespace DG.Tweening
         internal static void Update(float dt)
         {
             foreach (var t in playing.ToList())
-                if (!t.killed && !t.complete && t.createdFrame < Engine.frame) t.Advance(dt);
+                if (!t.killed && !t.complete && t.createdFrame < Engine.frame) Engine.Guard(() => t.Advance(dt));
             playing.RemoveAll(t => t.killed || t.complete);
         }
     }

@@ -31,7 +31,7 @@ namespace UnityEngine
                 line = line.Trim();
                 if (line.Length == 0 || line.StartsWith("#")) continue;
                 Console.WriteLine("> " + line);
-                Command(line.Split(' ', StringSplitOptions.RemoveEmptyEntries));
+                Engine.Guard(() => Command(line.Split(' ', StringSplitOptions.RemoveEmptyEntries)));
                 Settle();
             }
             PlayerPrefs.Save();

@@ -30,8 +30,7 @@ namespace UnityEngine
         public static void LoadScene(string name, Action<string> builder)
         {
             sceneBuilder = builder;
-            foreach (var go in objects.Where(g => !g.destroyed && g.transform.parent == null).ToList()) DestroyNow(go);
-            objects.Clear();
+            foreach (var go in Roots().ToList()) DestroyNow(go);
             coroutines.Clear();
             invokes.Clear();
             behaviours.Clear();
@@ -39,7 +38,7 @@ namespace UnityEngine
             building = true;
             builder(name);
             building = false;
-            foreach (var go in objects.Where(g => g.transform.parent == null && g.activeInHierarchy).ToList()) Activate(go);
+            foreach (var go in Roots().Where(g => g.activeInHierarchy).ToList()) Activate(go);
         }
 
         // Marks a root object as a prefab: an asset outside the scene that Instantiate copies.
@@ -69,15 +68,34 @@ namespace UnityEngine
             return m;
         }
 
+        // Calls a message; as in Unity, an exception in it is logged and the game goes on.
         static void Call(Behaviour b, string method)
         {
-            Method(b.GetType(), method)?.Invoke(b, null);
+            Guard(() => Method(b.GetType(), method)?.Invoke(b, null));
+        }
+
+        internal static void Guard(Action action)
+        {
+            try
+            {
+                action();
+            }
+            catch (Exception e)
+            {
+                Console.Error.WriteLine(e is TargetInvocationException ? e.InnerException : e);
+            }
         }
 
         internal static void Added(Behaviour b)
         {
-            behaviours.Add(b);
+            Track(b);
             if (b.gameObject.activeInHierarchy) Enable(b);
+        }
+
+        // Keeps the behaviours that have a Start or an Update to run on frames.
+        static void Track(Behaviour b)
+        {
+            if (Method(b.GetType(), "Start") != null || Method(b.GetType(), "Update") != null) behaviours.Add(b);
         }
 
         static void Enable(Behaviour b)
@@ -151,6 +169,7 @@ namespace UnityEngine
                 foreach (var b in g.components.OfType<Behaviour>().ToList()) DestroyBehaviour(b);
                 foreach (var comp in g.components) comp.destroyed = true;
                 g.destroyed = true;
+                objects.Remove(g);
             }
             go.transform.parentTransform?.children.Remove(go.transform);
             go.transform.parentTransform = null;
@@ -172,7 +191,7 @@ namespace UnityEngine
             clone.name = source.name + "(Clone)";
             foreach (var pair in map.ToList())
                 if (pair.Key is Component from) CopyFields(from, pair.Value, map);
-            foreach (var b in Subtree(clone).SelectMany(g => g.components.OfType<Behaviour>())) behaviours.Add(b);
+            foreach (var b in Subtree(clone).SelectMany(g => g.components.OfType<Behaviour>())) Track(b);
             if (clone.activeInHierarchy) Activate(clone);
             return (T)map[original];
         }
@@ -304,7 +323,7 @@ namespace UnityEngine
         internal static bool Busy()
         {
             return DOTween.Playing() || coroutines.Any(Timed) || invokes.Count > 0
-                || pendingDestroys.Count > 0 || pendingScene != null || behaviours.Any(b => b.enableCalled && !b.started && Method(b.GetType(), "Start") != null);
+                || pendingDestroys.Count > 0 || pendingScene != null || behaviours.Any(b => b.enableCalled && !b.started);
         }
 
         public static void Frame()
@@ -322,7 +341,7 @@ namespace UnityEngine
             foreach (var inv in invokes.Where(i => i.at <= time).ToList())
             {
                 invokes.Remove(inv);
-                if (inv.target) Method(inv.target.GetType(), inv.method)?.Invoke(inv.target, null);
+                if (inv.target) Guard(() => Method(inv.target.GetType(), inv.method)?.Invoke(inv.target, null));
             }
             StepReady(false);
             DOTween.Update(FrameTime);
