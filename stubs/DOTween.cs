@@ -22,7 +22,7 @@ namespace DG.Tweening.Plugins.Options
 namespace DG.Tweening
 {
     public delegate void TweenCallback();
-    public enum Ease { Unset, Linear, OutQuad, InExpo, OutExpo, OutCirc, OutQuint, OutBack, OutBounce }
+    public enum Ease { Linear, OutQuad, InExpo, OutExpo, OutCirc, OutQuint, OutBack, OutBounce }
     public enum LoopType { Restart }
     public enum RotateMode { Fast }
 

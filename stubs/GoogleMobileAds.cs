@@ -4,7 +4,7 @@ using System;
 
 namespace GoogleMobileAds.Api
 {
-    public enum AdPosition { Top, Bottom }
+    public enum AdPosition { Bottom }
 
     public sealed class AdSize
     {
@@ -22,10 +22,7 @@ namespace GoogleMobileAds.Api
         }
     }
 
-    public sealed class AdFailedToLoadEventArgs : EventArgs
-    {
-        public string Message { get; set; }
-    }
+    public sealed class AdFailedToLoadEventArgs : EventArgs { }
 
     public sealed class BannerView
     {

@@ -31,7 +31,6 @@ namespace UnityEngine
         public static bool operator !=(Object a, Object b) { return !(a == b); }
         public override bool Equals(object other) { return other is Object o ? this == o : other == null && !this; }
         public override int GetHashCode() { return id; }
-        public override string ToString() { return name; }
 
         public static T Instantiate<T>(T original) where T : Object { return Engine.Instantiate(original); }
         public static void Destroy(Object obj) { Engine.Destroy(obj); }
@@ -111,7 +110,6 @@ namespace UnityEngine
         public Transform transform { get { return go.rectTransform; } }
         public override string name { get { return go.name; } set { go.name = value; } }
         public T GetComponent<T>() { return go.GetComponent<T>(); }
-        public Component GetComponent(Type type) { return go.GetComponent(type); }
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) { return go.GetComponentsInChildren<T>(includeInactive); }
     }
 
@@ -151,9 +149,8 @@ namespace UnityEngine
             return t;
         }
 
-        public void SetParent(Transform newParent) { SetParent(newParent, true); }
-
-        public void SetParent(Transform newParent, bool worldPositionStays)
+        // Keeps the local position and scale, which the scripts set again after moving an object.
+        public void SetParent(Transform newParent)
         {
             bool was = go.activeInHierarchy;
             parentTransform?.children.Remove(this);
