@@ -11,7 +11,7 @@ namespace UnityEngine
 {
     public static class Engine
     {
-        public const float FrameTime = 1f / 30f;
+        internal const float FrameTime = 1f / 30f;
         internal static readonly List<GameObject> objects = new List<GameObject>();
         internal static bool building;
         internal static float time;
@@ -27,7 +27,7 @@ namespace UnityEngine
         const BindingFlags AnyInstance = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
 
         // Builds the scene with the given builder and runs its objects' Awake and OnEnable.
-        public static void LoadScene(string name, Action<string> builder)
+        internal static void LoadScene(string name, Action<string> builder)
         {
             sceneBuilder = builder;
             foreach (var go in Roots().ToList()) DestroyNow(go);
@@ -326,7 +326,7 @@ namespace UnityEngine
                 || pendingDestroys.Count > 0 || pendingScene != null || behaviours.Any(b => b.enableCalled && !b.started);
         }
 
-        public static void Frame()
+        internal static void Frame()
         {
             frame++;
             time += FrameTime;
@@ -365,7 +365,7 @@ namespace UnityEngine
 
         // Runs frames until nothing runs on game time and nothing has changed for a few frames, or
         // until the bound; returns false when the bound was reached.
-        public static bool Settle(float maxSeconds)
+        internal static bool Settle(float maxSeconds)
         {
             float end = time + maxSeconds;
             int quiet = 0;
