@@ -60,9 +60,14 @@ class Play
         get { return JsonSerializer.Deserialize<Dictionary<string, int>>(File.ReadAllText(Path.Combine(data, "PlayerPrefs.json"))); }
     }
 
-    // What the last "look" printed.
+    // What each "look" printed, in order.
+    public string[] Looks
+    {
+        get { return output.Split("> look\n").Skip(1).Select(s => s.Split("\n> ")[0]).ToArray(); }
+    }
+
     public string Screen
     {
-        get { return output.Substring(output.LastIndexOf("> look", StringComparison.Ordinal)); }
+        get { return Looks.Last(); }
     }
 }

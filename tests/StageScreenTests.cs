@@ -22,7 +22,6 @@ public class StageScreenTests
         Assert.Contains("Item3 [coinDef] [drag]", play.output);
         Assert.Contains("Item1 [coinDef] [drag]", play.Screen);
         Assert.DoesNotContain("Item2", play.Screen);
-        
     }
 
     [Fact]
@@ -45,12 +44,12 @@ public class StageScreenTests
     public void ArrowsShowOnlyWhereThereIsAView()
     {
         play.Run(Stage(4, "look", "tap RightBtn", "look", "tap RightBtn", "look", "tap LeftBtn", "look"));
-        var looks = play.output.Split("> look").Skip(1).ToArray();
+        var looks = play.Looks;
         Assert.DoesNotContain("LeftBtn", looks[0]);
-        Assert.Contains("RightBtn", looks[0]);
+        Assert.Contains("RightBtn [tap]", looks[0]);
         Assert.Contains("Helm [tap]", looks[1]);
-        Assert.Contains("LeftBtn", looks[1]);
-        Assert.Contains("RightBtn", looks[1]);
+        Assert.Contains("LeftBtn [tap]", looks[1]);
+        Assert.Contains("RightBtn [tap]", looks[1]);
         Assert.DoesNotContain("RightBtn", looks[2]);
         Assert.Contains("Bouguya [tap]", looks[3]);
     }
@@ -68,7 +67,7 @@ public class StageScreenTests
     public void RetryPutsTheStageBackAsItStarted()
     {
         play.Run(Stage(1, Pick("Coin#1"), "tap Slime#1", "look", "tap HumbergerMenuBtn", "tap RetryBtn", "look"));
-        Assert.DoesNotContain("Slime#3", play.output.Split("> look")[1]);
+        Assert.DoesNotContain("Slime#3", play.Looks[0]);
         Assert.Contains("Slime#3 [normalSlimeSprite] [tap]", play.Screen);
         Assert.Contains("Coin#4 [tap]", play.Screen);
         Assert.DoesNotContain("Item1", play.Screen);
@@ -91,9 +90,9 @@ public class StageScreenTests
     {
         var ending = new[] { "tap MaouSlime", "tap RetryBtn" };
         play.Run(Stage(1, ending, ending, ending, "look", ending));
-        var looks = play.output.Split("> look");
-        Assert.DoesNotContain("interstitial", looks[0]);
-        Assert.Contains("ad: interstitial shown", looks[1]);
+        var beforeAndAfterTheLook = play.output.Split("> look");
+        Assert.DoesNotContain("interstitial", beforeAndAfterTheLook[0]);
+        Assert.Contains("ad: interstitial shown", beforeAndAfterTheLook[1]);
     }
 
     [Fact]
@@ -101,11 +100,11 @@ public class StageScreenTests
     {
         play.Saved(Play.SeenAllBut(Ends.EndType.SLIME_TUYOI, Ends.EndType.TRUE));
         play.Run(Stage(1, "tap MaouSlime", "look", "tap NewOpPanel", "look", "tap RetryBtn", "tap MaouSlime", "look"));
-        var looks = play.output.Split("> look");
-        Assert.Contains("NewOpPanel [tap]", looks[1]);
+        var looks = play.Looks;
+        Assert.Contains("NewOpPanel [tap]", looks[0]);
+        Assert.DoesNotContain("NewOpPanel", looks[1]);
         Assert.DoesNotContain("NewOpPanel", looks[2]);
-        Assert.DoesNotContain("NewOpPanel", looks[3]);
-        Assert.Contains("GameOverView", looks[3]);
+        Assert.Contains("GameOverView", looks[2]);
         Assert.Equal(1, play.Prefs["AllEnd"]);
     }
 
@@ -115,12 +114,12 @@ public class StageScreenTests
         play.Saved(("ClearedStageNumber", 5));
         var clear = StageTests.Stage6Clear.Split(';');
         play.Run(Play.Lines("tap StartBtn", "tap StageBtn6", clear, "look", "tap ReviewOk", "tap RetryBtn", clear, "look", "tap NextStageBtn", "look"));
-        var looks = play.output.Split("> look");
-        Assert.Contains("StageClearSeiken [seikenSprites[5]]", looks[1]);
-        Assert.Contains("ReviewOk [tap]", looks[1]);
-        Assert.Contains("open URL: https://app.example/android", looks[1]);
-        Assert.Contains("StageClearStageNumberLabel \"6剣め\"", looks[2]);
-        Assert.DoesNotContain("Review", looks[2]);
+        var looks = play.Looks;
+        Assert.Contains("StageClearSeiken [seikenSprites[5]]", looks[0]);
+        Assert.Contains("ReviewOk [tap]", looks[0]);
+        Assert.Contains("open URL: https://app.example/android", play.output);
+        Assert.Contains("StageClearStageNumberLabel \"6剣め\"", looks[1]);
+        Assert.DoesNotContain("Review", looks[1]);
         Assert.Equal(6, play.Prefs["ClearedStageNumber"]);
         Assert.Contains("Odoriko", play.Screen);
     }

@@ -88,11 +88,11 @@ public class StageTests
     public void SwordsInOrderBeatTheDemonKingAndNormalEndSavesStageTwelve()
     {
         play.Run(Stage(12, "look;drag Ken2 Maou;look;" + Swords + ";look;tap Option1"));
-        var looks = play.output.Split("> look");
-        Assert.DoesNotContain("SkipBtn", looks[1]);
-        Assert.Contains("Ken2 [drag]", looks[2]);
-        Assert.Contains("Option2 [tap]", looks[3]);
-        Assert.DoesNotContain("Option3", looks[3]);
+        var looks = play.Looks;
+        Assert.DoesNotContain("SkipBtn", looks[0]);
+        Assert.Contains("Ken2 [drag]", looks[1]);
+        Assert.Contains("Option2 [tap]", looks[2]);
+        Assert.DoesNotContain("Option3", looks[2]);
         Assert.Contains("EndLabel \"NORMAL END\"", play.Screen);
         Assert.Contains("InfoPanel [tap]", play.Screen);
         Assert.Equal(12, play.Prefs["ClearedStageNumber"]);
@@ -104,7 +104,7 @@ public class StageTests
     {
         play.settings += " SHOW_DEBUG_MENU=1";
         play.Run(Stage(12, "tap SkipBtn;look;tap Option3", ("AllEnd", 1)));
-        Assert.Contains("Option3 [tap]", play.output.Split("> look")[1]);
+        Assert.Contains("Option3 [tap]", play.Looks[0]);
         Assert.Contains("EndLabel \"TRUE END\"", play.Screen);
         Assert.Equal(1, play.Prefs["End-TRUE END"]);
     }

@@ -108,7 +108,7 @@ public class TitleTests
     {
         play.Saved(("End-毒スライム", 1));
         play.Run("tap EndsBtn", "look", "tap CloseEndsBtn", "look");
-        var gallery = play.output.Substring(play.output.IndexOf("> look"));
+        var gallery = play.Looks[0];
         Assert.Contains("NumberLabel#2 \"No.2\"", gallery);
         Assert.Contains("Text#2 \"毒スライム\"\n", gallery);
         Assert.Contains("Text#1 \"？？？\" a=0.4", gallery);
