@@ -63,12 +63,16 @@ namespace UnityEngine
             return Engine.Roots().SelectMany(Engine.Subtree).Where(g => g.activeInHierarchy).ToList();
         }
 
+        // The canvas groups on go and its ancestors.
+        static IEnumerable<CanvasGroup> Groups(GameObject go)
+        {
+            for (var t = go.transform; t != null; t = t.parent)
+                if (t.GetComponent<CanvasGroup>() is CanvasGroup cg) yield return cg;
+        }
+
         static float Alpha(GameObject go, Graphic g)
         {
-            float a = g.color.a;
-            for (var t = go.transform; t != null; t = t.parent)
-                if (t.GetComponent<CanvasGroup>() is CanvasGroup cg) a *= cg.alpha;
-            return a;
+            return Groups(go).Aggregate(g.color.a, (a, cg) => a * cg.alpha);
         }
 
         static (Vector3 centre, float w, float h) Area(GameObject go)
@@ -98,10 +102,7 @@ namespace UnityEngine
         static bool CatchesTaps(GameObject go)
         {
             var image = go.GetComponent<Image>();
-            if (image == null || !image.raycastTarget) return false;
-            for (var t = go.transform; t != null; t = t.parent)
-                if (t.GetComponent<CanvasGroup>() is CanvasGroup cg && !cg.blocksRaycasts) return false;
-            return true;
+            return image != null && image.raycastTarget && Groups(go).All(cg => cg.blocksRaycasts);
         }
 
         static bool IsWithin(GameObject go, GameObject ancestor)
@@ -119,10 +120,7 @@ namespace UnityEngine
 
         static bool Tappable(Button button)
         {
-            if (!button.interactable) return false;
-            for (var t = button.transform; t != null; t = t.parent)
-                if (t.GetComponent<CanvasGroup>() is CanvasGroup cg && !cg.interactable) return false;
-            return true;
+            return button.interactable && Groups(button.gameObject).All(cg => cg.interactable);
         }
 
         static string Shown(GameObject go)
