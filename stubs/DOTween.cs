@@ -10,7 +10,6 @@ using UnityEngine.UI;
 namespace DG.Tweening.Core
 {
     public delegate T DOGetter<out T>();
-    public delegate void DOSetter<in T>(T value);
 }
 
 namespace DG.Tweening.Plugins.Options
@@ -123,7 +122,7 @@ namespace DG.Tweening
         internal override void Goto(float position) { apply(duration <= 0 ? 1 : Evaluate(ease, Math.Min(1, position / duration))); }
         internal override void Rewind() { apply(0); }
 
-        internal static Tweener Float(DOGetter<float> get, DOSetter<float> set, float end, float duration)
+        internal static Tweener Float(DOGetter<float> get, Action<float> set, float end, float duration)
         {
             return DOTween.Play(new Tweener(duration, relative =>
             {
@@ -132,7 +131,7 @@ namespace DG.Tweening
             }));
         }
 
-        internal static Tweener Vector(DOGetter<Vector3> get, DOSetter<Vector3> set, Vector3 end, float duration)
+        internal static Tweener Vector(DOGetter<Vector3> get, Action<Vector3> set, Vector3 end, float duration)
         {
             return DOTween.Play(new Tweener(duration, relative =>
             {
@@ -142,7 +141,7 @@ namespace DG.Tweening
         }
 
         // Moves around the start value by offset(p) and comes back to it at the end.
-        internal static Tweener Vibrate(DOGetter<Vector3> get, DOSetter<Vector3> set, float duration, Func<float, Vector3> offset)
+        internal static Tweener Vibrate(DOGetter<Vector3> get, Action<Vector3> set, float duration, Func<float, Vector3> offset)
         {
             return DOTween.Play(new Tweener(duration, _ =>
             {

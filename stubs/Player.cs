@@ -102,7 +102,7 @@ namespace UnityEngine
         static bool CatchesTaps(GameObject go)
         {
             var image = go.GetComponent<Image>();
-            return image != null && image.raycastTarget && Groups(go).All(cg => cg.blocksRaycasts);
+            return image != null && Groups(go).All(cg => cg.blocksRaycasts);
         }
 
         static bool IsWithin(GameObject go, GameObject ancestor)

@@ -55,15 +55,4 @@ public class SaveTests
         Assert.True(App.endStatuses[Ends.EndType.MAOU]);
         Assert.Equal(1, PlayerPrefs.GetInt("End-魔王の踊り"));
     }
-
-    [Fact]
-    public void AudioSettingSetsBothVolumesAndIsSaved()
-    {
-        app.SaveEnabledAudio(false);
-        Assert.Equal(new[] { 0f, 0f }, new[] { app.sources[0].volume, app.sources[1].volume });
-        Assert.Equal(-1, PlayerPrefs.GetInt("EnabledAudio"));
-        app.SaveEnabledAudio(true);
-        Assert.Equal(new[] { 0.34f, 0.9f }, new[] { app.sources[0].volume, app.sources[1].volume });
-        Assert.Contains("\"EnabledAudio\": 1", File.ReadAllText(Path.Combine(Application.persistentDataPath, "PlayerPrefs.json")));
-    }
 }

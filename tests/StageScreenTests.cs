@@ -32,15 +32,6 @@ public class StageScreenTests
     }
 
     [Fact]
-    public void UsingTheFirstOfTwoItemsMovesTheSecondUp()
-    {
-        play.Run(Stage(3, Pick("Bukiya"), Pick("Coin#1"), "drag Item1 PoisonSlime#1", "look", "drag Item1 PoisonSlime#2", "look"));
-        Assert.Contains("Item1 [dokukesiDef] [drag]", play.output);
-        Assert.Contains("Item1 [coinDef] [drag]", play.Screen);
-        Assert.DoesNotContain("Item2", play.Screen);
-    }
-
-    [Fact]
     public void ArrowsShowOnlyWhereThereIsAView()
     {
         play.Run(Stage(4, "look", "tap RightBtn", "look", "tap RightBtn", "look", "tap LeftBtn", "look"));

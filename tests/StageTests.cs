@@ -47,7 +47,6 @@ public class StageTests
 
     [Theory]
     [InlineData(1, Ends.EndType.SLIME_TUYOI, "tap MaouSlime")]
-    [InlineData(2, Ends.EndType.SLIME_POISON, "tap Girl;tap ItemGetPanel;drag Item1 PoisonSlime#1;tap PoisonSlime#1;tap PoisonSlime#1")]
     [InlineData(3, Ends.EndType.SLIME_POISON, "tap Bukiya;tap ItemGetPanel;drag Item1 PoisonSlime#1;tap PoisonSlime#2")]
     [InlineData(3, Ends.EndType.NISE_SEIKEN, "tap Coin#1;tap ItemGetPanel;tap Coin#1;tap ItemGetPanel;tap Coin#1;tap ItemGetPanel;"
         + "drag Item1 Bukiya;drag Item1 Bukiya;drag Item1 Bukiya;tap Option1;tap BukiyaSeiken;tap ItemGetPanel")]

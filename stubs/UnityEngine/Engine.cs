@@ -105,7 +105,7 @@ namespace UnityEngine
                 b.awoken = true;
                 Call(b, "Awake");
             }
-            if (b.enabled && !b.enableCalled && !b.destroyed && b.gameObject.activeInHierarchy)
+            if (!b.enableCalled && !b.destroyed && b.gameObject.activeInHierarchy)
             {
                 b.enableCalled = true;
                 Call(b, "OnEnable");
@@ -217,12 +217,13 @@ namespace UnityEngine
             return clone;
         }
 
-        // Copies the serialized fields, pointing references inside the copied hierarchy at the copies.
+        // Copies the fields that the scene saves, all but the engine's own [NonSerialized] bookkeeping,
+        // pointing references inside the copied hierarchy at the copies.
         static void CopyFields(object from, object to, Dictionary<Object, Object> map)
         {
             for (var t = from.GetType(); t != typeof(Object); t = t.BaseType)
                 foreach (var f in t.GetFields(AnyInstance | BindingFlags.DeclaredOnly))
-                    if (!f.IsNotSerialized) f.SetValue(to, Remap(f.GetValue(from), map));
+                    if (!f.IsDefined(typeof(NonSerializedAttribute))) f.SetValue(to, Remap(f.GetValue(from), map));
         }
 
         static object Remap(object value, Dictionary<Object, Object> map)

@@ -184,7 +184,6 @@ namespace UnityEngine
     public class Behaviour : Component
     {
         [NonSerialized] internal bool awoken, enableCalled, started;
-        public bool enabled { get; set; } = true;
     }
 
     public class MonoBehaviour : Behaviour

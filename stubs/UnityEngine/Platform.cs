@@ -174,7 +174,7 @@ namespace UnityEngine
     }
 
     // Reads a URL from a local folder when its host is mapped to one in hostFolders; any other URL
-    // ends with an error and empty text, as an unreachable server would.
+    // ends with empty text, as an unreachable server would.
     public sealed class WWW : CustomYieldInstruction
     {
         public static readonly Dictionary<string, string> hostFolders = new Dictionary<string, string>();
@@ -187,10 +187,8 @@ namespace UnityEngine
             var uri = new Uri(url);
             string file = hostFolders.TryGetValue(uri.Host, out var folder) ? Path.Combine(folder, uri.AbsolutePath.TrimStart('/')) : null;
             if (file != null && File.Exists(file)) bytes = File.ReadAllBytes(file);
-            else error = "Cannot resolve destination host";
         }
 
-        public string error { get; }
         public bool isDone { get { return true; } }
         public override bool keepWaiting { get { return !isDone; } }
         public string text { get { return System.Text.Encoding.UTF8.GetString(bytes); } }
