@@ -61,13 +61,16 @@ namespace DG.Tweening
         internal abstract void Goto(float position);
         internal abstract void Rewind();
 
+        internal void StartOnce()
+        {
+            if (started) return;
+            started = true;
+            Startup();
+        }
+
         internal void Advance(float dt)
         {
-            if (!started)
-            {
-                started = true;
-                Startup();
-            }
+            StartOnce();
             elapsed += dt;
             while (elapsed >= duration)
             {
@@ -199,11 +202,7 @@ namespace DG.Tweening
                 }
                 var t = e.tween;
                 if (t.complete) continue;
-                if (!t.started)
-                {
-                    t.started = true;
-                    t.Startup();
-                }
+                t.StartOnce();
                 float local = Math.Min(position - e.at, t.duration);
                 t.Goto(local);
                 if (local >= t.duration) t.complete = true;

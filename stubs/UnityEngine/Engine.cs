@@ -89,7 +89,7 @@ namespace UnityEngine
         internal static void Added(Behaviour b)
         {
             Track(b);
-            if (b.gameObject.activeInHierarchy) Enable(b);
+            Enable(b);
         }
 
         // Keeps the behaviours that have a Start or an Update to run on frames.
@@ -98,8 +98,10 @@ namespace UnityEngine
             if (Method(b.GetType(), "Start") != null || Method(b.GetType(), "Update") != null) behaviours.Add(b);
         }
 
+        // Awakes and enables a behaviour on an active object; Awake may deactivate or destroy it.
         static void Enable(Behaviour b)
         {
+            if (b.destroyed || !b.gameObject.activeInHierarchy) return;
             if (!b.awoken)
             {
                 b.awoken = true;
@@ -130,8 +132,7 @@ namespace UnityEngine
         static void Activate(GameObject root)
         {
             foreach (var go in Subtree(root))
-                foreach (var b in go.components.OfType<Behaviour>().ToList())
-                    if (go.activeInHierarchy && !b.enableCalled && !b.destroyed) Enable(b);
+                foreach (var b in go.components.OfType<Behaviour>().ToList()) Enable(b);
         }
 
         static void Deactivate(GameObject root)
@@ -342,7 +343,7 @@ namespace UnityEngine
             foreach (var inv in invokes.Where(i => i.at <= time).ToList())
             {
                 invokes.Remove(inv);
-                if (inv.target) Guard(() => Method(inv.target.GetType(), inv.method)?.Invoke(inv.target, null));
+                if (inv.target) Call(inv.target, inv.method);
             }
             StepReady(false);
             DOTween.Update(FrameTime);

@@ -6,7 +6,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
-using System.Linq;
 using System.Text.Encodings.Web;
 using System.Text.Json;
 
@@ -26,27 +25,21 @@ namespace UnityEngine
     {
         public int width { get; }
         public int height { get; }
-        readonly Color32[] pixels;
 
         // A blank texture: every pixel white.
         public Texture2D(int width, int height)
         {
             this.width = width;
             this.height = height;
-            pixels = Enumerable.Repeat(new Color32(255, 255, 255, 255), width * height).ToArray();
         }
 
         public byte[] EncodeToPNG()
         {
             var raw = new MemoryStream();
-            for (int y = height - 1; y >= 0; y--)
+            for (int y = 0; y < height; y++)
             {
                 raw.WriteByte(0);
-                for (int x = 0; x < width; x++)
-                {
-                    var p = pixels[y * width + x];
-                    raw.Write(new[] { p.r, p.g, p.b, p.a });
-                }
+                for (int x = 0; x < width; x++) raw.Write(new byte[] { 255, 255, 255, 255 });
             }
             var zipped = new MemoryStream();
             using (var z = new ZLibStream(zipped, CompressionLevel.Optimal, true)) raw.WriteTo(z);
