@@ -49,7 +49,7 @@ public class MaouOdori : MonoBehaviour {
 		seq.Kill();
 		// Returns a 0.25 s tween back to the stored position with zero rotation.
 		Sequence _seq = DOTween.Sequence()
-			.Append(t.DOLocalMove(originalPosition, 0.25f))
+			.Append(t.DOAnchorPos(originalPosition, 0.25f))
 			.Join(t.DOLocalRotate(Vector3.zero, 0.25f));
 		return _seq;
 	}

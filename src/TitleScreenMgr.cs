@@ -149,7 +149,7 @@ public class TitleScreenMgr : MonoBehaviour
             // arrives.
             yield return iconWWW;
             Texture2D texture = iconWWW.texture;
-            Sprite sprite = Sprite.Create(iconWWW.texture, new Rect(0, 0, texture.width, texture.height), new Vector2(0.5f, 0.5f));
+            Sprite sprite = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2(0.5f, 0.5f));
             ad.GetComponent<Image> ().sprite = sprite;
 
             SetOnClickJisyaAd (ad.GetComponent<Button> (), data.url);

@@ -294,6 +294,11 @@ namespace DG.Tweening
             return Tweener.Vector(() => t.localPosition, v => t.localPosition = v, end, duration);
         }
 
+        public static Tweener DOAnchorPos(this RectTransform t, Vector2 end, float duration)
+        {
+            return Tweener.Vector(() => t.anchoredPosition, v => t.anchoredPosition = v, end, duration);
+        }
+
         public static Tweener DOLocalMoveX(this Transform t, float end, float duration)
         {
             return Tweener.Float(() => t.localPosition.x, x => t.localPosition = new Vector3(x, t.localPosition.y, t.localPosition.z), end, duration);
