@@ -304,7 +304,7 @@ public class Stage12 : Stage
 		
 		List<string> options = new List<string> ();
 		options.AddRange(new string[]{"姫と戦う", "逃げる"});
-		if (PlayerPrefs.GetInt ("AllEnd", -1) == (int)1) {
+		if (PlayerPrefs.GetInt ("AllEnd", -1) == 1) {
 			options.Add ("姫に従う");
 		}
 		yield return Options(options.ToArray());
@@ -395,7 +395,7 @@ public class Stage12 : Stage
 		
 		yield return new WaitForSeconds (0.3f);
 		
-		yield return Seq(SequenceEx.JumpTwice(DOTween.Sequence(), maou));
+		yield return Seq(DOTween.Sequence().JumpTwice(maou));
 		yield return Msg ("さぁ、今日はおまえが帰ってきた祝いの宴をひらくぞ！", maouKao, NewNovelScreenMgr.FaceType.Right);
 		
 		yield return new WaitForSeconds (0.5f);
@@ -449,7 +449,7 @@ public class Stage12 : Stage
 		
 		App.instance.SaveEnd (Ends.EndType.NORMAL);
 		
-		if (PlayerPrefs.GetInt ("AllEnd", -1) != (int)1) {
+		if (PlayerPrefs.GetInt ("AllEnd", -1) != 1) {
 			if (App.instance.ends.AllowNewOp ()) {
 				stageScreenMgr.newOpPanelRoot.SetActive(true);
 				NewNovelScreenMgr.instance.gameObject.SetActive(false);
@@ -494,7 +494,7 @@ public class Stage12 : Stage
 		
 		yield return new WaitForSeconds (0.1f);
 		
-		yield return Seq(SequenceEx.JumpTwice(DOTween.Sequence(), girl));
+		yield return Seq(DOTween.Sequence().JumpTwice(girl));
 		
 		yield return Msg ("そうか、嬉しいぞ！！勇者よ！！おまえがいれば百人力じゃ！", himeKao, NewNovelScreenMgr.FaceType.Right);
 		
@@ -537,7 +537,7 @@ public class Stage12 : Stage
 		
 		yield return Msg ("姫が魔王を復活させた", null);
 		
-		yield return Seq(SequenceEx.JumpTwice(DOTween.Sequence(), maou));
+		yield return Seq(DOTween.Sequence().JumpTwice(maou));
 		
 		yield return Msg ("うぉーー！！よく寝たー。", maouKao, NewNovelScreenMgr.FaceType.Right);
 		
@@ -585,7 +585,7 @@ public class Stage12 : Stage
 		yield return Msg ("姫･･･", yuushaKao, NewNovelScreenMgr.FaceType.Left);
 		yield return new WaitForSeconds (0.5f);
 		
-		yield return Seq(SequenceEx.JumpTwice(DOTween.Sequence(), maou));
+		yield return Seq(DOTween.Sequence().JumpTwice(maou));
 		yield return Msg ("さぁ、今日は息子が嫁を連れて戻った祝いだ！！盛大な宴を開くぞ！！", maouKao, NewNovelScreenMgr.FaceType.Right);
 		
 		stageScreenMgr.hideInNovel.SetActive(false);

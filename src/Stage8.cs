@@ -29,12 +29,11 @@ public class Stage8 : Stage
 
 	private void OnEnable()
 	{
-		float? num = originalSeiScaleY;
-		if (!num.HasValue)
+		if (!originalSeiScaleY.HasValue)
 		{
-			originalSeiScaleY = ((Transform)sei).localScale.y;
+			originalSeiScaleY = sei.localScale.y;
 		}
-		((Transform)sei).localScale = new Vector3(((Transform)sei).localScale.x, 0f, 1f);
+		sei.localScale = new Vector3(sei.localScale.x, 0f, 1f);
 		ken.SetActive(true);
 		negiratta = false;
 		kireinaKenGot = false;
@@ -81,11 +80,8 @@ public class Stage8 : Stage
 	{
 		if (stageScreenMgr.UseItem(kitanaiKenDef.itemName, true))
 		{
-			Sequence val = DOTween.Sequence();
-			RectTransform obj = sei;
-			float? num = originalSeiScaleY;
-			yield return Seq(TweenSettingsExtensions.Append(val, (Tween)ShortcutExtensions.DOScaleY((Transform)(object)obj, num.Value, 1f)));
-			TweenExtensions.Play<Sequence>(TweenSettingsExtensions.Append(DOTween.Sequence(), (Tween)ShortcutExtensions.DOShakePosition((Transform)(object)((Component)this).GetComponent<RectTransform>(), 1f, 30f, 10, 90f, false, true)));
+			yield return Seq(DOTween.Sequence().Append(sei.DOScaleY(originalSeiScaleY.Value, 1f)));
+			DOTween.Sequence().Append(GetComponent<RectTransform>().DOShakePosition(1f, 30f, 10, 90f, false, true)).Play();
 			App.instance.PlaySE(App.instance.bodyblowSE);
 			yield return Msg("こらぁーーー！！！", seiKao, NewNovelScreenMgr.FaceType.Right, true);
 			yield return Msg("なにきったない剣、湖に落としてんのよ！！喧嘩うってんの！？", seiKao, NewNovelScreenMgr.FaceType.Right, true);
@@ -97,24 +93,21 @@ public class Stage8 : Stage
 			{
 				yield break;
 			}
-			Sequence val2 = DOTween.Sequence();
-			RectTransform obj2 = sei;
-			float? num = originalSeiScaleY;
-			yield return Seq(TweenSettingsExtensions.Append(val2, (Tween)ShortcutExtensions.DOScaleY((Transform)(object)obj2, num.Value, 1f)));
+			yield return Seq(DOTween.Sequence().Append(sei.DOScaleY(originalSeiScaleY.Value, 1f)));
 			yield return Msg("はぁーだるいわねぇ、", seiKao, NewNovelScreenMgr.FaceType.Right, true);
 			yield return Msg("はい、あなたの落とした剣はこの金の剣ですか、それともこの銀の剣ですか･･･？", seiKao, NewNovelScreenMgr.FaceType.Right, false);
 			yield return Options(new string[] { "金の剣", "銀の剣", "ふつうの剣", "君、かわいいね。\n良かったら俺と宿屋行かない？" });
 			HideMsgPanel();
 			if (selectedOptionIndex == 0)
 			{
-				TweenExtensions.Play<Sequence>(TweenSettingsExtensions.Append(DOTween.Sequence(), (Tween)ShortcutExtensions.DOShakePosition((Transform)(object)((Component)this).GetComponent<RectTransform>(), 1f, 30f, 10, 90f, false, true)));
+				DOTween.Sequence().Append(GetComponent<RectTransform>().DOShakePosition(1f, 30f, 10, 90f, false, true)).Play();
 				App.instance.PlaySE(App.instance.bodyblowSE);
 				yield return Msg("よくぶかいわね！ゴミ野郎！！", seiKao, NewNovelScreenMgr.FaceType.Right, true);
 				yield return stageScreenMgr.GoToEnd(Ends.EndType.YOKUBUKAI, true);
 			}
 			else if (selectedOptionIndex == 1)
 			{
-				TweenExtensions.Play<Sequence>(TweenSettingsExtensions.Append(DOTween.Sequence(), (Tween)ShortcutExtensions.DOShakePosition((Transform)(object)((Component)this).GetComponent<RectTransform>(), 1f, 30f, 10, 90f, false, true)));
+				DOTween.Sequence().Append(GetComponent<RectTransform>().DOShakePosition(1f, 30f, 10, 90f, false, true)).Play();
 				App.instance.PlaySE(App.instance.bodyblowSE);
 				yield return Msg("ちょっとよくぶかいわね！このおたんこなす野郎！！", seiKao, NewNovelScreenMgr.FaceType.Right, true);
 				yield return stageScreenMgr.GoToEnd(Ends.EndType.CHOTTO_YOKUBUKAI, true);
@@ -122,7 +115,7 @@ public class Stage8 : Stage
 			else if (selectedOptionIndex == 2)
 			{
 				yield return Msg("あんた偉いわね･･･", seiKao, NewNovelScreenMgr.FaceType.Right, true);
-				TweenExtensions.Play<Sequence>(TweenSettingsExtensions.Append(DOTween.Sequence(), (Tween)ShortcutExtensions.DOShakePosition((Transform)(object)((Component)this).GetComponent<RectTransform>(), 1f, 30f, 10, 90f, false, true)));
+				DOTween.Sequence().Append(GetComponent<RectTransform>().DOShakePosition(1f, 30f, 10, 90f, false, true)).Play();
 				App.instance.PlaySE(App.instance.bodyblowSE);
 				yield return Msg("っていうとでも思った！？", seiKao, NewNovelScreenMgr.FaceType.Right, true);
 				yield return Msg("もうこのパターンどうせ知ってるんでしょ！あんたの心は私にはお見通しよ！！", seiKao, NewNovelScreenMgr.FaceType.Right, true);
@@ -154,7 +147,7 @@ public class Stage8 : Stage
 			if (selectedOptionIndex == 0)
 			{
 				yield return Msg("勇者のくせにナンパですか･･･", maidKao, NewNovelScreenMgr.FaceType.Right, true);
-				TweenExtensions.Play<Sequence>(TweenSettingsExtensions.Append(DOTween.Sequence(), (Tween)ShortcutExtensions.DOShakePosition((Transform)(object)((Component)this).GetComponent<RectTransform>(), 1f, 30f, 10, 90f, false, true)));
+				DOTween.Sequence().Append(GetComponent<RectTransform>().DOShakePosition(1f, 30f, 10, 90f, false, true)).Play();
 				App.instance.PlaySE(App.instance.okorareruSE);
 				yield return Msg("そんなことしてる暇があったら聖剣をあつめなさい！！", maidKao, NewNovelScreenMgr.FaceType.Right, true);
 				yield return stageScreenMgr.GoToEnd(Ends.EndType.NANPA, true);
@@ -184,7 +177,7 @@ public class Stage8 : Stage
 			}
 			else
 			{
-				TweenExtensions.Play<Sequence>(TweenSettingsExtensions.Append(DOTween.Sequence(), (Tween)ShortcutExtensions.DOShakePosition((Transform)(object)((Component)this).GetComponent<RectTransform>(), 1f, 30f, 10, 90f, false, true)));
+				DOTween.Sequence().Append(GetComponent<RectTransform>().DOShakePosition(1f, 30f, 10, 90f, false, true)).Play();
 				App.instance.PlaySE(App.instance.okorareruSE);
 				yield return Msg("今日はお休み中です！！女の子のプライベートを邪魔しちゃだめですよ！！", maidKao, NewNovelScreenMgr.FaceType.Right, true);
 				yield return stageScreenMgr.GoToEnd(Ends.EndType.JAMA, true);

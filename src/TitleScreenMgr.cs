@@ -68,8 +68,8 @@ public class TitleScreenMgr : MonoBehaviour
 
         for (int i=0; i<jisyaAdRoot.childCount; i++)
         {
-            RectTransform childA = jisyaAdRoot.GetChild(i) as RectTransform;
-            childA.gameObject.SetActive (false);
+            Transform ad = jisyaAdRoot.GetChild(i);
+            ad.gameObject.SetActive (false);
         }
 
         string dirUrl = "https://promo.example/zisya";
@@ -128,10 +128,10 @@ public class TitleScreenMgr : MonoBehaviour
         {
             if (i >= xmlNodes.Count) break;
 
-            Transform childA = jisyaAdRoot.GetChild(i);
-            childA.gameObject.SetActive (true);
+            Transform ad = jisyaAdRoot.GetChild(i);
+            ad.gameObject.SetActive (true);
 
-            Globals.SetAlpha (childA.GetComponent<Image> (), 0);
+            Globals.SetAlpha (ad.GetComponent<Image> (), 0);
         }
 
         for(int i=0;i<jisyaAdRoot.childCount;i++)
