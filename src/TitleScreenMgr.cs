@@ -11,8 +11,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Xml;
 using DG.Tweening;
-using DG.Tweening.Core;
-using DG.Tweening.Plugins.Options;
 using UnityEngine;
 using UnityEngine.UI;
 

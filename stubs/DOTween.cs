@@ -12,12 +12,6 @@ namespace DG.Tweening.Core
     public delegate T DOGetter<out T>();
 }
 
-namespace DG.Tweening.Plugins.Options
-{
-    // The scripts name this namespace; the tweens here take no plugin options.
-    public struct NoOptions { }
-}
-
 namespace DG.Tweening
 {
     public delegate void TweenCallback();
