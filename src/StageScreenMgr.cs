@@ -60,7 +60,7 @@ public class StageScreenMgr : MonoBehaviour
     int totalViewNum;
 
     public RectTransform itemPanel;
-    Item[] itemComponents = new Item[4];
+    Item[] itemComponents = new Item[MAX_ITEM_COUNT];
     int crntItemNum;
 
     public void StartStage()
@@ -424,7 +424,7 @@ public class StageScreenMgr : MonoBehaviour
         humbergerMenu.gameObject.SetActive(true);
 
         var seq = DOTween.Sequence();
-        seq.Append(humbergerMenu.DOLocalMoveY(this.originalHumbergerMenuPositionY, 0.5f));
+        seq.Append(humbergerMenu.DOLocalMoveY(this.originalHumbergerMenuPositionY, Globals.SLIDE_MENU_DUR));
         seq.AppendCallback(delegate
         {
             topLevelAlphaFilter.SetActive(false);
@@ -457,8 +457,8 @@ public class StageScreenMgr : MonoBehaviour
         SyncMoveBtnState();
 
         var seq = DOTween.Sequence();
-        seq.Join(leftView.DOLocalMoveX(0f, 0.25f));
-        seq.Join(crntView.DOLocalMoveX(stageScreen.sizeDelta.x, 0.25f));
+        seq.Join(leftView.DOLocalMoveX(0f, Globals.SLIDE_VIEW_DUR));
+        seq.Join(crntView.DOLocalMoveX(stageScreen.sizeDelta.x, Globals.SLIDE_VIEW_DUR));
         seq.AppendCallback(delegate
         {
             crntView.gameObject.SetActive(false);
@@ -482,8 +482,8 @@ public class StageScreenMgr : MonoBehaviour
         SyncMoveBtnState();
 
         var seq = DOTween.Sequence();
-        seq.Join(crntView.DOLocalMoveX(-stageScreen.sizeDelta.x, 0.25f));
-        seq.Join(rightView.DOLocalMoveX(0f, 0.25f));
+        seq.Join(crntView.DOLocalMoveX(-stageScreen.sizeDelta.x, Globals.SLIDE_VIEW_DUR));
+        seq.Join(rightView.DOLocalMoveX(0f, Globals.SLIDE_VIEW_DUR));
         seq.AppendCallback(delegate
         {
             crntView.gameObject.SetActive(false);

@@ -223,8 +223,8 @@ public class TitleScreenMgr : MonoBehaviour
         App.instance.PlayBGM (App.instance.hanyouBGM);
         CanvasGroup selectStageScreenCG = selectStageScreen.GetComponent<CanvasGroup> ();
         CanvasGroup titleScreenCG = titleScreen.GetComponent<CanvasGroup> ();
-        seq.Join (selectStageScreenCG.DOFade (0, .25f));
-        seq.Join (titleScreenCG.DOFade (0, .25f));
+        seq.Join (selectStageScreenCG.DOFade (0, Globals.FADE_SCREEN_DUR));
+        seq.Join (titleScreenCG.DOFade (0, Globals.FADE_SCREEN_DUR));
 
         seq.AppendCallback (() => {
             titleScreen.gameObject.SetActive (false);
@@ -342,8 +342,8 @@ public class TitleScreenMgr : MonoBehaviour
         Sequence seq = DOTween.Sequence ();
         // Both moves are joined, so the title leaves to the left while selection enters from the
         // right, over 0.5 s.
-        seq.Join (titleScreen.DOLocalMoveX (-titleScreen.sizeDelta.x, .5f));
-        seq.Join (selectStageScreen.DOLocalMoveX (0, .5f));
+        seq.Join (titleScreen.DOLocalMoveX (-titleScreen.sizeDelta.x, Globals.SLIDE_SCREEN_DUR));
+        seq.Join (selectStageScreen.DOLocalMoveX (0, Globals.SLIDE_SCREEN_DUR));
         seq.AppendCallback (() => {
             alphaFilter.SetActive (false);
         });
@@ -356,8 +356,8 @@ public class TitleScreenMgr : MonoBehaviour
 
         alphaFilter.SetActive (true);
         Sequence seq = DOTween.Sequence ();
-        seq.Join (titleScreen.DOLocalMoveX (0, .5f));
-        seq.Join (selectStageScreen.DOLocalMoveX (titleScreen.sizeDelta.x, .5f));
+        seq.Join (titleScreen.DOLocalMoveX (0, Globals.SLIDE_SCREEN_DUR));
+        seq.Join (selectStageScreen.DOLocalMoveX (titleScreen.sizeDelta.x, Globals.SLIDE_SCREEN_DUR));
         seq.AppendCallback (() => {
             alphaFilter.SetActive (false);
         });
@@ -422,8 +422,8 @@ public class TitleScreenMgr : MonoBehaviour
 
         CanvasGroup selectStageScreenCG = selectStageScreen.GetComponent<CanvasGroup> ();
         CanvasGroup titleScreenCG = titleScreen.GetComponent<CanvasGroup> ();
-        seq.Join (selectStageScreenCG.DOFade (0, .25f));
-        seq.Join (titleScreenCG.DOFade (0, .25f));
+        seq.Join (selectStageScreenCG.DOFade (0, Globals.FADE_SCREEN_DUR));
+        seq.Join (titleScreenCG.DOFade (0, Globals.FADE_SCREEN_DUR));
 
         seq.AppendCallback (() => {
             titleScreen.gameObject.SetActive (false);
