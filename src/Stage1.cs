@@ -29,8 +29,8 @@ public class Stage1 : Stage {
         }
 
         Transform root = transform.GetChild(0);
-        for (int num = 0; num < root.childCount; num++) {
-            var child = root.GetChild(num);
+        for (int i = 0; i < root.childCount; i++) {
+            var child = root.GetChild(i);
             child.gameObject.SetActive(true);
             Image image = child.GetComponent<Image>();
             if (image != null) {

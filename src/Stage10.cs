@@ -66,23 +66,23 @@ public class Stage10 : Stage {
                 Sequence seq = DOTween.Sequence();
                 seq.Append(monban.DOShakePosition(1.5f, 50f, 10, 90f, false, false)).Play();
                 seq.Append(monban.DOShakePosition(0.5f, 50f, 10, 90f, false, true)).Play();
-                for (int num = 0; num < slashRoot.childCount; num++) {
-                    Image slash = slashRoot.GetChild(num).GetComponent<Image>();
+                for (int i = 0; i < slashRoot.childCount; i++) {
+                    Image slash = slashRoot.GetChild(i).GetComponent<Image>();
                     StartCoroutine(Slash(slash));
                     yield return new WaitForSeconds(0.04f);
                 }
-                for (int num = slashRoot.childCount - 1; num >= 0; num--) {
-                    Image slash = slashRoot.GetChild(num).GetComponent<Image>();
+                for (int i = slashRoot.childCount - 1; i >= 0; i--) {
+                    Image slash = slashRoot.GetChild(i).GetComponent<Image>();
                     StartCoroutine(Slash(slash));
                     yield return new WaitForSeconds(0.04f);
                 }
-                for (int num = 0; num < slashRoot.childCount; num++) {
-                    Image slash = slashRoot.GetChild(num).GetComponent<Image>();
+                for (int i = 0; i < slashRoot.childCount; i++) {
+                    Image slash = slashRoot.GetChild(i).GetComponent<Image>();
                     StartCoroutine(Slash(slash));
                     yield return new WaitForSeconds(0.04f);
                 }
-                for (int num = slashRoot.childCount - 1; num >= 0; num--) {
-                    Image slash = slashRoot.GetChild(num).GetComponent<Image>();
+                for (int i = slashRoot.childCount - 1; i >= 0; i--) {
+                    Image slash = slashRoot.GetChild(i).GetComponent<Image>();
                     StartCoroutine(Slash(slash));
                     yield return new WaitForSeconds(0.04f);
                 }

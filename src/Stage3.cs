@@ -37,7 +37,7 @@ public class Stage3 : Stage
 
     bool showedSword = false;
 
-    int healPoinsonNum = 0;
+    int healPoisonNum = 0;
 
     private int consumedCoin;
 
@@ -76,7 +76,7 @@ public class Stage3 : Stage
         girl.sprite = poisonGirlSprite;
 
         boughtDokukesi = false;
-        healPoinsonNum = 0;
+        healPoisonNum = 0;
         consumedCoin = 0;
 
         bukiyaCoin.SetActive(false);
@@ -203,7 +203,7 @@ public class Stage3 : Stage
         if (slimePainteds.ContainsKey(id) && slimePainteds[id] == true) yield break;
 
         var consumeItem = false;
-        if (healPoinsonNum == slimeNum - 1)
+        if (healPoisonNum == slimeNum - 1)
         {
             // 最後の一つだったら消費する。
             consumeItem = true;
@@ -218,7 +218,7 @@ public class Stage3 : Stage
         heal.gameObject.SetActive(true);
         yield return Anim(heal, heals, 0.03f);
         heal.gameObject.SetActive(false);
-        healPoinsonNum++;
+        healPoisonNum++;
         slimePainteds[id] = true;
     }
 

@@ -72,7 +72,7 @@ public class Stage5 : Stage
 		Novel(ClickElfOsa());
 	}
 
-	private IEnumerator DropElsOsa()
+	private IEnumerator DropElfOsa()
 	{
 		bool use = stageScreenMgr.UseItem(pantsuDef.itemName);
 		if (!use)
@@ -87,7 +87,7 @@ public class Stage5 : Stage
 
 	public void OnDropElfOsa()
 	{
-		Novel(DropElsOsa());
+		Novel(DropElfOsa());
 	}
 
 	public void OnClickDaElf1()

@@ -610,9 +610,9 @@ public class StageScreenMgr : MonoBehaviour
 
         var itemSlot = itemPanel.GetChild(i);
 
-        var itemComponent = itemSlot.GetComponent<CanvasGroup>();
-        itemComponent.alpha = 1;
-        itemComponent.interactable = true;
+        var canvasGroup = itemSlot.GetComponent<CanvasGroup>();
+        canvasGroup.alpha = 1;
+        canvasGroup.interactable = true;
 
         itemSlot.GetComponent<Image>().sprite = crntGettingItemDef.sprite;
         itemSlot.GetComponent<Item>().Sync(crntGettingItemDef);
