@@ -1,7 +1,7 @@
 using System.Linq;
 using Xunit;
 
-// Jobs 10 to 16: items, views, the stage menu, endings, stage clear, share and ads.
+// The stage screen: items, views, the stage menu, endings, stage clear, share and ads.
 public class StageScreenTests
 {
     readonly Play play = new Play { settings = "SKIP_OPENING=1 SKIP_MSG=1" };

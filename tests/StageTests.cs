@@ -1,7 +1,7 @@
 using System.Linq;
 using Xunit;
 
-// Jobs 17 to 28: every stage plays to each of its endings and to its clear.
+// Every stage plays to each of its endings and to its clear.
 public class StageTests
 {
     readonly Play play = new Play { settings = "SKIP_OPENING=1 SKIP_MSG=1" };

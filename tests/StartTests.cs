@@ -1,7 +1,7 @@
 using System.IO;
 using Xunit;
 
-// Jobs 1 and 2: the first start, the opening, and a later start.
+// The first start, the opening, and a later start.
 public class StartTests
 {
     readonly Play play = new Play();

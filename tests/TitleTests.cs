@@ -1,8 +1,8 @@
 using System.IO;
 using Xunit;
 
-// Jobs 3 to 9: the title screen, promo icons, stage select, the opening again, settings, the
-// endings gallery and the debug helpers.
+// The title screen, promo icons, stage select, the opening again, settings, the endings gallery
+// and the debug helpers.
 public class TitleTests
 {
     readonly Play play = new Play { settings = "SKIP_OPENING=1" };
